@@ -98,6 +98,15 @@ namespace PremiumMembershipOffer
         }
 
         /// <summary>
+        /// Gives the form the system's dialog font before its controls are created, so that every
+        /// control without a font of its own inherits it.
+        /// </summary>
+        private static void PrepareForm(Form form)
+        {
+            form.Font = SystemFonts.DialogFont;
+        }
+
+        /// <summary>
         /// The subscription manager is created and opened on first use and then reused by
         /// activation and request-code generation.
         /// </summary>
@@ -209,7 +218,10 @@ namespace PremiumMembershipOffer
                 // The port falls back to 80 only when no port string was read; a value that does
                 // not parse as an integer leaves iPort as Int32.TryParse sets it on failure.
                 int iPort = 80;
-                Int32.TryParse(portStr, out iPort);
+                if (!String.IsNullOrEmpty(portStr))
+                {
+                    Int32.TryParse(portStr, out iPort);
+                }
                 p.Result = GetSSManager().activateSubscriptionOnServer(
                     SubscriptionHelper.ActivationAddress, data.sActivationKey,
                     "", data.sHardwareId, data.sProductId, "", subscription,
@@ -311,7 +323,7 @@ namespace PremiumMembershipOffer
 
         private void WebSiteLinkClick(object o, EventArgs p)
         {
-            Process.Start(LocaleUtils.FormatDvsStringWithCultureName(DvsUrls.CompanyRedirectUrlTemplate, false, 1));
+            NetUtils.OpenUrl(LocaleUtils.FormatDvsStringWithCultureName(DvsUrls.CompanyRedirectUrlTemplate, false, 1));
         }
 
         private void CopyClick(object o, EventArgs p)
