@@ -70,13 +70,13 @@ namespace PremiumMembershipOffer.Tests
         }
 
         [Theory]
-        [InlineData("de-DE", "fr-FR", "de-DE")]
-        [InlineData(null, "fr-FR", "fr-FR")]
-        [InlineData("nl-NL", "fr-FR", "")]
-        public void TakesTheCultureFromTheFirstArgumentElseFromTheRegistry(string argument, string registered, string expected)
+        [InlineData("de-DE", "de-DE")]
+        [InlineData(null, "fr-FR")]
+        [InlineData("nl-NL", "")]
+        public void TakesTheCultureFromTheFirstArgumentElseFromTheRegistry(string argument, string expected)
         {
             Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
-            SetRegistryValue("CurrentCulture", registered);
+            SetRegistryValue("CurrentCulture", "fr-FR");
             SetCommandLine(argument == null ? new[] { "PremiumMembershipOffer.exe" } : new[] { "PremiumMembershipOffer.exe", argument });
 
             using (new Main())
@@ -252,14 +252,7 @@ namespace PremiumMembershipOffer.Tests
                         }
                     }
                 });
-                if (value == null)
-                {
-                    key.DeleteValue(name, false);
-                }
-                else
-                {
-                    key.SetValue(name, value);
-                }
+                key.SetValue(name, value);
             }
         }
 
