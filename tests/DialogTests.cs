@@ -117,7 +117,7 @@ namespace PremiumMembershipOffer.Tests
         [InlineData(2, "ProxyAddress", true)]
         [InlineData(1, "SystemProxyPort", true)]
         [InlineData(0, "ProxyAddress", false)]
-        public void AFailureInsideTheWorkerShowsCode100001(object useProxy, string wrongKindName, bool fails)
+        public void AValueOfTheWrongKindShowsCode100001WhereTheWorkerReadsIt(object useProxy, string wrongKindName, bool fails)
         {
             SetRegistryValue("UseProxy", useProxy);
             if (wrongKindName != null)
