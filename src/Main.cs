@@ -130,7 +130,7 @@ namespace PremiumMembershipOffer
             requestCodeMenuItem.Text = DVS_Resources.ShowSubscriptionRequestCode;
         }
 
-        private void ActivationManTextBoxKeyPress(object o, KeyPressEventArgs p)
+        private void ActivationKeyTextBoxKeyPress(object o, KeyPressEventArgs p)
         {
             // Only characters above 'A' are upper-cased as they are typed; 'A' and anything below
             // it pass through unchanged.
@@ -140,13 +140,13 @@ namespace PremiumMembershipOffer
             }
         }
 
-        private void ActivationManTextBoxTextChanged(object o, EventArgs p)
+        private void ActivationKeyTextBoxTextChanged(object o, EventArgs p)
         {
             // Activation is possible only while the box holds some text.
             activateButton.Enabled = !String.IsNullOrEmpty(activationKeyTextBox.Text);
         }
 
-        private void ActivationManButtonClick(object o, EventArgs p)
+        private void ActivateButtonClick(object o, EventArgs p)
         {
             // A second click while an activation is running is ignored; RunWorkerAsync would throw
             // if the worker were busy.
@@ -316,7 +316,7 @@ namespace PremiumMembershipOffer
             activationKeyTextBox.Enabled = true;
         }
 
-        private void ActivationManLinkButton2Click(object sender, EventArgs e)
+        private void BuyNowMenuItemClick(object sender, EventArgs e)
         {
             NetUtils.OpenStoreUrl();
         }
@@ -396,8 +396,8 @@ namespace PremiumMembershipOffer
             activationKeyTextBox.Name = NativeHelper.DecryptString(208);
             activationKeyTextBox.Size = new System.Drawing.Size(401, 20);
             activationKeyTextBox.TabIndex = 36;
-            activationKeyTextBox.TextChanged += new System.EventHandler(ActivationManTextBoxTextChanged);
-            activationKeyTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(ActivationManTextBoxKeyPress);
+            activationKeyTextBox.TextChanged += new System.EventHandler(ActivationKeyTextBoxTextChanged);
+            activationKeyTextBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(ActivationKeyTextBoxKeyPress);
             // 
             // activateButton
             // 
@@ -412,7 +412,7 @@ namespace PremiumMembershipOffer
             activateButton.TabIndex = 37;
             activateButton.Text = NativeHelper.DecryptString(286);
             activateButton.UseVisualStyleBackColor = true;
-            activateButton.Click += new System.EventHandler(ActivationManButtonClick);
+            activateButton.Click += new System.EventHandler(ActivateButtonClick);
             // 
             // separatorLabel
             // 
@@ -452,7 +452,7 @@ namespace PremiumMembershipOffer
             buyNowMenuItem.Name = NativeHelper.DecryptString(448);
             buyNowMenuItem.Size = new System.Drawing.Size(248, 22);
             buyNowMenuItem.Text = NativeHelper.DecryptString(498);
-            buyNowMenuItem.Click += new System.EventHandler(ActivationManLinkButton2Click);
+            buyNowMenuItem.Click += new System.EventHandler(BuyNowMenuItemClick);
             // 
             // goToSiteMenuItem
             // 
