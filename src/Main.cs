@@ -130,23 +130,23 @@ namespace PremiumMembershipOffer
             requestCodeMenuItem.Text = DVS_Resources.ShowSubscriptionRequestCode;
         }
 
-        private void ActivationKeyTextBoxKeyPress(object o, KeyPressEventArgs p)
+        private void ActivationKeyTextBoxKeyPress(object sender, KeyPressEventArgs e)
         {
             // Only characters above 'A' are upper-cased as they are typed; 'A' and anything below
             // it pass through unchanged.
-            if (p.KeyChar > 'A')
+            if (e.KeyChar > 'A')
             {
-                p.KeyChar = p.KeyChar.ToString().ToUpper()[0];
+                e.KeyChar = e.KeyChar.ToString().ToUpper()[0];
             }
         }
 
-        private void ActivationKeyTextBoxTextChanged(object o, EventArgs p)
+        private void ActivationKeyTextBoxTextChanged(object sender, EventArgs e)
         {
             // Activation is possible only while the box holds some text.
             activateButton.Enabled = !String.IsNullOrEmpty(activationKeyTextBox.Text);
         }
 
-        private void ActivateButtonClick(object o, EventArgs p)
+        private void ActivateButtonClick(object sender, EventArgs e)
         {
             // A second click while an activation is running is ignored; RunWorkerAsync would throw
             // if the worker were busy.
@@ -171,21 +171,21 @@ namespace PremiumMembershipOffer
             workerThread.RunWorkerAsync(data);
         }
 
-        private void OnWorkerThreadDoWork(object o, DoWorkEventArgs p)
+        private void OnWorkerThreadDoWork(object sender, DoWorkEventArgs e)
         {
             // Without an ActivationData argument the result stays null, and the completion handler
             // shows no message.
-            if (p.Argument == null)
+            if (e.Argument == null)
             {
                 return;
             }
 
-            if (!(p.Argument is ActivationData))
+            if (!(e.Argument is ActivationData))
             {
                 return;
             }
 
-            ActivationData data = (ActivationData)p.Argument;
+            ActivationData data = (ActivationData)e.Argument;
             try
             {
                 // A missing UseProxy value is read as 1, so proxy settings are consulted by
@@ -222,7 +222,7 @@ namespace PremiumMembershipOffer
                 {
                     Int32.TryParse(portStr, out iPort);
                 }
-                p.Result = GetSSManager().activateSubscriptionOnServer(
+                e.Result = GetSSManager().activateSubscriptionOnServer(
                     SubscriptionHelper.ActivationAddress, data.sActivationKey,
                     "", data.sHardwareId, data.sProductId, "", subscription,
                     address, iPort, userName, password);
@@ -232,7 +232,7 @@ namespace PremiumMembershipOffer
                 ActivationResult result = new ActivationResult();
                 result.ErrorCode = ex.SystemError;
                 result.ExtendedErrorCode = ex.CustomError;
-                p.Result = result;
+                e.Result = result;
             }
             catch (Exception)
             {
@@ -241,15 +241,15 @@ namespace PremiumMembershipOffer
                 ActivationResult result = new ActivationResult();
                 result.ErrorCode = 100001;
                 result.ExtendedErrorCode = 100001;
-                p.Result = result;
+                e.Result = result;
             }
         }
 
-        private void OnWorkerCompleted(object o, RunWorkerCompletedEventArgs p)
+        private void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (p.Result is ActivationResult)
+            if (e.Result is ActivationResult)
             {
-                ActivationResult result = (ActivationResult)p.Result;
+                ActivationResult result = (ActivationResult)e.Result;
                 int iErrorCode;
                 // A zero system error means the call itself went through, so the server's extended
                 // code decides the outcome; otherwise the system error is reported.
@@ -321,12 +321,12 @@ namespace PremiumMembershipOffer
             NetUtils.OpenStoreUrl();
         }
 
-        private void WebSiteLinkClick(object o, EventArgs p)
+        private void WebSiteLinkClick(object sender, EventArgs e)
         {
             NetUtils.OpenUrl(LocaleUtils.FormatDvsStringWithCultureName(DvsUrls.CompanyRedirectUrlTemplate, false, 1));
         }
 
-        private void CopyClick(object o, EventArgs p)
+        private void CopyClick(object sender, EventArgs e)
         {
             // The request code is built by packing the machine id through the subscription
             // manager, with surrounding text added before and after it.
