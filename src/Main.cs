@@ -199,19 +199,19 @@ namespace PremiumMembershipOffer
                 // value reads the four proxy settings from the Manager key, choosing the
                 // SystemProxy names when the configuration is SystemProxy and the manual proxy
                 // names otherwise.
-                string userName = 0 != (int)proxyConfiguration ? Regedit.ReadString(false,
+                string userName = proxyConfiguration != NetUtils.ProxyConfiguration.NoProxy ? Regedit.ReadString(false,
                                            Programs.GetRegKey(Programs.ID.Manager), proxyConfiguration == NetUtils.ProxyConfiguration.SystemProxy ?
                                             Manager_Defs.PN.SystemProxyUserName.ToString() : Manager_Defs.PN.ProxyUserName.ToString(),
                                            null) : "";
-                string password = 0 != (int)proxyConfiguration ? Regedit.ReadString(false,
+                string password = proxyConfiguration != NetUtils.ProxyConfiguration.NoProxy ? Regedit.ReadString(false,
                                             Programs.GetRegKey(Programs.ID.Manager), proxyConfiguration == NetUtils.ProxyConfiguration.SystemProxy ?
                                              Manager_Defs.PN.SystemProxyPassword.ToString() : Manager_Defs.PN.ProxyPassword.ToString(),
                                             null) : "";
-                string address = 0 != (int)proxyConfiguration ? Regedit.ReadString(false,
+                string address = proxyConfiguration != NetUtils.ProxyConfiguration.NoProxy ? Regedit.ReadString(false,
                                            Programs.GetRegKey(Programs.ID.Manager), proxyConfiguration == NetUtils.ProxyConfiguration.SystemProxy ?
                                             Manager_Defs.PN.SystemProxyAddress.ToString() : Manager_Defs.PN.ProxyAddress.ToString(),
                                            null) : "";
-                string portStr = 0 != (int)proxyConfiguration ? Regedit.ReadString(false,
+                string portStr = proxyConfiguration != NetUtils.ProxyConfiguration.NoProxy ? Regedit.ReadString(false,
                                         Programs.GetRegKey(Programs.ID.Manager), proxyConfiguration == NetUtils.ProxyConfiguration.SystemProxy ?
                                          Manager_Defs.PN.SystemProxyPort.ToString() : Manager_Defs.PN.ProxyPort.ToString(),
                                         null) : "";
