@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
@@ -57,14 +55,13 @@ namespace PremiumMembershipOffer
             workerThread.DoWork += new DoWorkEventHandler(OnWorkerThreadDoWork);
             workerThread.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnWorkerCompleted);
 
-            List<string> argCollection = new List<string>();
-            argCollection.InsertRange(0, Environment.GetCommandLineArgs());
+            string[] args = Environment.GetCommandLineArgs();
             string sCultureName = null;
             // A culture name given as the first command-line argument takes priority over the
             // Manager's CurrentCulture registry value.
-            if (argCollection.Count > 1)
+            if (args.Length > 1)
             {
-                sCultureName = argCollection[1].Replace(NativeHelper.DecryptString(0), "");
+                sCultureName = args[1].Replace(NativeHelper.DecryptString(0), "");
             }
             else
             {
