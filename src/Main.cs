@@ -259,12 +259,12 @@ namespace PremiumMembershipOffer
                     iErrorCode = result.ErrorCode;
                 }
 
-                string failString = SubscriptionHelper.GetRegistrationResultString(iErrorCode);
+                string resultString = SubscriptionHelper.GetRegistrationResultString(iErrorCode);
                 // Success needs both a zero code and an activation state of 1 from the web server;
                 // a zero code with state 0 means the server refused the key.
                 if (iErrorCode == 0 && result.WebServerActivationState == 1)
                 {
-                    MessageBox.Show(this, failString, DVS_Resources.RegistrationIsComplete, MessageBoxButtons.OK);
+                    MessageBox.Show(this, resultString, DVS_Resources.RegistrationIsComplete, MessageBoxButtons.OK);
                     try
                     {
                         // The RecentlyActivated flag is best effort: a registry write failure must
@@ -282,7 +282,7 @@ namespace PremiumMembershipOffer
                     // deleted, and a failed delete is ignored so the message still shows.
                     if ((SubscriptionMgrDefs.SActivationInfo)result.WebServerActivationInfo == SubscriptionMgrDefs.SActivationInfo.HidLimit)
                     {
-                        failString = DVS_Resources.RegLimitExceeded;
+                        resultString = DVS_Resources.RegLimitExceeded;
                         try
                         {
                             string sPath = Path.Combine(FileUtils.GetDvsPath(FileUtils.DvsFolderType.AppData),
@@ -295,15 +295,15 @@ namespace PremiumMembershipOffer
                     }
                     else
                     {
-                        failString = DVS_Resources.WrongActivationKey;
+                        resultString = DVS_Resources.WrongActivationKey;
                     }
                     MessageBox.Show(this,
-                                    failString, DVS_Resources.PremiumMembership, MessageBoxButtons.OK);
+                                    resultString, DVS_Resources.PremiumMembership, MessageBoxButtons.OK);
                 }
                 else
                 {
                     MessageBox.Show(this,
-                                    failString, DVS_Resources.PremiumMembership, MessageBoxButtons.OK);
+                                    resultString, DVS_Resources.PremiumMembership, MessageBoxButtons.OK);
                 }
             }
 
